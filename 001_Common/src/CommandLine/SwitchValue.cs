@@ -1,0 +1,9 @@
+namespace Common.CommandLine
+{
+	/// <summary>
+	/// Declares no members of its own.
+	/// </summary>
+	public class SwitchValue
+	{
+	}
+}

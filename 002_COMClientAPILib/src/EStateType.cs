@@ -1,0 +1,11 @@
+namespace COMClientAPILib
+{
+    /// <summary>
+    /// Zero is normal.
+    /// </summary>
+    public enum EStateType
+    {
+        eStateNormal,
+        eStateAlarm
+    }
+}
