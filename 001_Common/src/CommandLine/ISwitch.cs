@@ -35,6 +35,14 @@ namespace Common.CommandLine
 	}
 
 	/// <summary>
+	/// A switch whose parsed values are of type T.
+	/// </summary>
+	public interface ISwitch<T> : ISwitch
+	{
+		T DefaultValue { get; }
+	}
+
+	/// <summary>
 	/// A switch whose values come from the enum given by EnumType.
 	/// </summary>
 	public interface ISwitchEnum : ISwitch, IDescribable

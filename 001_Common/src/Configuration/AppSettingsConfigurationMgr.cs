@@ -70,7 +70,7 @@ namespace Common.Configuration
     protected string InternalGetString(string pItemName)
     {
       // Returns null when the key is absent, and the Get overloads below use null to mean missing.
-      return ConfigurationManager.AppSettings.Get(pItemName);
+      return System.Configuration.ConfigurationManager.AppSettings.Get(pItemName);
     }
 
     #endregion

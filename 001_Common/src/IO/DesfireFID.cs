@@ -1,6 +1,5 @@
 #region Using Directives
 
-using Jalmevex.IO;
 
 #endregion
 
@@ -13,6 +12,7 @@ namespace Common.IO
     {
         private byte[] m_Data;
         private int m_No;
+        private int m_Size;
 
         public byte[] Data
         {
@@ -24,6 +24,12 @@ namespace Common.IO
         {
             get { return m_No; }
             set { m_No = value; }
+        }
+
+        public int Size
+        {
+            get { return m_Size; }
+            set { m_Size = value; }
         }
     }
 }

@@ -1,7 +1,6 @@
 #region Using Directives
 
 using System;
-using Jalmevex.IO;
 
 #endregion
 
@@ -61,7 +60,7 @@ namespace Common.IO
         /// Replaces the whole default layout with one application and one file; any data in the
         /// previous arrays is dropped. Unlike the default layout, this one sets Permission to true.
         /// </summary>
-        public void SetJalmevexLayout(int appId, int fileId, int fileSize)
+        public void SetBioscryptLayout(int appId, int fileId, int fileSize)
         {
             //One app and one file
             this.DesfireAIDs = new DesfireAID[1];

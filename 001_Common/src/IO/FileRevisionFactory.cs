@@ -14,7 +14,7 @@ namespace Common.IO
             DBRowRevision
         }
         
-        private static FileRevisionFactory sFactory; 
+        private static FileRevisionFactory sFactory = new FileRevisionFactory(); 
 
         //--------------------------------------------------------------------------------
         protected static void Construct(FileRevisionFactory pFactory)

@@ -20,7 +20,7 @@ namespace Common.Reflection
         /// </summary>
         public void RegisterForResolution(AppDomain pDomain, string pBasePath, Assembly pAssembly)
         {
-            cLog.DebugFormat("DynamicAssemblyResolver::RegisterForResolution() Trying to resolve \n BasePath:({0}) Assembly:({1})", pBasePath, pAssembly.FullName);
+            cLog.DebugFormat("DynamicAssemblyResolver::RegisterForResolution() Trying to resolve \n BasePath:({0}) Assembly:({1})", null, pBasePath, pAssembly.FullName);
 
 			// Paths are lowercased so that the Contains test against the base path ignores case.
 			string lBasePathLower = pBasePath.ToLower();
@@ -51,7 +51,7 @@ namespace Common.Reflection
 											string lAssemblyLocation = null;
 											try
 											{
-                                                cLog.DebugFormat("DynamicAssemblyResolver::RegisterForResolution() trying to load\nAssembly:({0})", lFoundAssmName);
+                                                cLog.DebugFormat("DynamicAssemblyResolver::RegisterForResolution() trying to load\nAssembly:({0})", null, lFoundAssmName);
 												lFoundAssembly = Assembly.Load(lFoundAssmName);
 											}
 											catch (Exception ex)
@@ -132,7 +132,7 @@ namespace Common.Reflection
                         Assembly lFoundAssembly = null;
                         try
                         {
-                            cLog.DebugFormat("DynamicAssemblyResolver::RegisterForResolutionReferencedAssemblyCollector() Trying to reflection only load\nAssembly:({0})", iAssemblyName.FullName);
+                            cLog.DebugFormat("DynamicAssemblyResolver::RegisterForResolutionReferencedAssemblyCollector() Trying to reflection only load\nAssembly:({0})", null, iAssemblyName.FullName);
                             lFoundAssembly = Assembly.ReflectionOnlyLoad(iAssemblyName.FullName);
                         }
                         catch (Exception ex)

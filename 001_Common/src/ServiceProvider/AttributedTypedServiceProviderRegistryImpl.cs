@@ -120,7 +120,7 @@ namespace Common.ServiceProvider
 
 						if (cLog.IsDebugEnabled)
 						{
-							cLog.DebugFormat("Dynamically constructed {0} instance using constructor with ApplicationController parameter",
+							cLog.DebugFormat("Dynamically constructed {0} instance using constructor with ApplicationController parameter", null,
 																	lInstanceType.AssemblyQualifiedName);
 						}
 					}
@@ -137,7 +137,7 @@ namespace Common.ServiceProvider
                         
 						if (cLog.IsDebugEnabled)
 						{
-							cLog.DebugFormat("Dynamically constructed {0} instance using default constructor",
+							cLog.DebugFormat("Dynamically constructed {0} instance using default constructor", null,
 								                                    lInstanceType.AssemblyQualifiedName);
 						}
 					}
@@ -152,7 +152,7 @@ namespace Common.ServiceProvider
 							this.RegisterProvider<object>(lServiceName, lInstance);
 							if (cLog.IsDebugEnabled)
 							{
-								cLog.DebugFormat("Added {0} instance as \"{1}\" service provider", lInstanceType.AssemblyQualifiedName, lServiceName.ToString());
+								cLog.DebugFormat("Added {0} instance as \"{1}\" service provider", null, lInstanceType.AssemblyQualifiedName, lServiceName.ToString());
 							}
 						}
 					}

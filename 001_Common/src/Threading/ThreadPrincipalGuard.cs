@@ -1,7 +1,6 @@
 using System;
 using System.Security.Principal;
 using System.Threading;
-using Common.Patterns.Resource;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Common.Threading

@@ -20,7 +20,7 @@ namespace Common.Transactions
         /// Must run on the caller's thread. Everything below reads thread-bound state:
         /// CurrentPrincipal, Transaction.Current and the thread-static snapshot.
         /// </summary>
-        internal MarshalledTransactionScope()
+        public MarshalledTransactionScope()
         {
             mPrincipalContext = System.Threading.Thread.CurrentPrincipal as IPrincipalContext;
             if (mPrincipalContext != null)

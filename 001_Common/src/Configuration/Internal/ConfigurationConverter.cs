@@ -2,8 +2,6 @@ using System;
 using System.Configuration;
 using System.Windows.Forms;
 
-using EntLib.Configuration.Internal;
-using Common.Configuration.Exceptions;
 using Common.Configuration.Internal;
 using System.Diagnostics;
 

@@ -1,0 +1,23 @@
+using System;
+using System.Threading;
+
+namespace Common.Threading
+{
+    /// <summary>
+    /// The one place the library makes a thread wait.
+    /// </summary>
+    public class ApplicationWaiter
+    {
+        private static readonly ApplicationWaiter sInstance = new ApplicationWaiter();
+
+        public static ApplicationWaiter GetInstance()
+        {
+            return sInstance;
+        }
+
+        public void CurrentThreadSleep(int pMilliseconds)
+        {
+            Thread.Sleep(pMilliseconds);
+        }
+    }
+}
