@@ -15,5 +15,6 @@ namespace COMClientAPILib
         public virtual extern bool Pass(ref Array Objects);
         [MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern void CancelLoad();
+        public virtual extern event _IAsynchLoadEvents_OnLoadEventHandler OnLoad;
     }
 }

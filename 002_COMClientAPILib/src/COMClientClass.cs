@@ -45,5 +45,9 @@ namespace COMClientAPILib
         public virtual extern void Subscribe(EObjType pObjType, int pId);
         [MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern void Unsubscribe(EObjType pObjType, int pId);
+        public virtual extern event _ICOMClientEvents_OnClientStateEventHandler OnClientState;
+        public virtual extern event _ICOMClientEvents_OnEventEventHandler OnEvent;
+        public virtual extern event _ICOMClientEvents_OnAlarmEventHandler OnAlarm;
+        public virtual extern event _ICOMClientEvents_OnSubscriptionEventEventHandler OnSubscriptionEvent;
     }
 }

@@ -47,7 +47,7 @@ namespace COMClientAPILib
         eBuzzerOn,
         eBuzzerOff,
         /// <summary>
-        /// Unlisted members take the previous value plus one, e.g. eIntrusionPartArmB is 5008.
+        /// Unlisted members take the previous value plus one, e.g. eIntrusionPartArmB is 5009.
         /// </summary>
         eIntrusionArm = 5001,
         eIntrusionClearAlarms,

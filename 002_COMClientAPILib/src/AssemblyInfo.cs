@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests reach the internal event providers.
+[assembly: InternalsVisibleTo("Tests")]
