@@ -4,6 +4,7 @@ using System.Security.Permissions;
 
 namespace Common.Exceptions
 {
+    [Serializable]
     public class MulticastEventDispatchException : ApplicationException
     {
         const string cExceptionColName = "MulticastEventDispatchException.mExceptionCol";
