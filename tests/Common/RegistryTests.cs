@@ -1,0 +1,83 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Common.Attributes;
+using Common.ServiceProvider;
+using Tests.Common;
+using Xunit;
+
+[assembly: HandlerToTypeMapping(typeof(RegistryTests.ShapeHandler), typeof(RegistryTests.Shape))]
+
+namespace Tests.Common
+{
+    public class RegistryTests
+    {
+        [ServiceProvider("RegistryTests.Named")]
+        public class Named { }
+
+        [ServiceProvider("RegistryTests.Taken")]
+        public class Taken { }
+
+        public class Plain { }
+
+        [Fact]
+        public void ServiceProviderRegistryConstructsOnceAndFindsTheProvider()
+        {
+            Named lFirst = ServiceProviderRegistry.Providers.ConstructAndRegister<Named>();
+            Assert.Same(lFirst, ServiceProviderRegistry.Providers.ConstructAndRegister<Named>());
+            Assert.Same(lFirst, ServiceProviderRegistry.Providers.QueryProvider<Named>("RegistryTests.Named"));
+            Assert.Null(ServiceProviderRegistry.Providers.TryQueryProvider<Named>("RegistryTests.None"));
+            Assert.Contains(ServiceProviderRegistry.Providers.GetAllProviders<Named>(), p => p.Value == lFirst);
+            Assert.NotSame(ServiceProviderRegistry.Providers.ConstructAndRegister<Plain>(), ServiceProviderRegistry.Providers.ConstructAndRegister<Plain>());
+
+            Assert.Throws<ServiceProviderRegistryException>(() => ServiceProviderRegistry.Providers.RegisterProvider("RegistryTests.Named", new Named()));
+
+            Taken lOther = null;
+            Thread lThread = new Thread(() => lOther = ServiceProviderRegistry.Providers.ConstructAndRegister<Taken>());
+            lThread.Start();
+            lThread.Join();
+            Assert.Same(lOther, ServiceProviderRegistry.Providers.QueryProvider<Taken>("RegistryTests.Taken"));
+        }
+
+        public class Shape { }
+        public class Circle : Shape { }
+        public class ShapeHandler
+        {
+            public ShapeHandler(ShapeHandlers pRegistry) { }
+        }
+
+        public class ShapeHandlers : TypeHandlerRegistry<ShapeHandlers>
+        {
+            private static readonly ShapeHandlers sInstance = new ShapeHandlers();
+            public static ShapeHandlers Instance { get { return sInstance; } }
+        }
+
+        [Fact]
+        public void TypeHandlerRegistryMapsHandlersFromAssemblyAttributes()
+        {
+            ShapeHandler lHandler = ShapeHandlers.Instance.QueryProvider<ShapeHandler>(typeof(Shape));
+            Assert.NotNull(lHandler);
+            Assert.Same(lHandler, ShapeHandlers.Instance.TryQueryProvider<ShapeHandler>(typeof(Circle)));
+            Assert.Null(ShapeHandlers.Instance.TryQueryProvider<ShapeHandler>(typeof(string)));
+        }
+
+        [Fact]
+        public void ConstructOnLoadAndAttributeHelper()
+        {
+            ConstructOnLoadAttribute lSingle = new ConstructOnLoadAttribute(typeof(Plain));
+            Assert.Same(lSingle.CreateInstance(null), lSingle.CreateInstance(null));
+            ConstructOnLoadAttribute lMany = new ConstructOnLoadAttribute(typeof(Plain)) { Singleton = false };
+            Assert.NotSame(lMany.CreateInstance(null), lMany.CreateInstance(null));
+
+            Assert.Equal("RegistryTests.Named", AttributeHelper<ServiceProviderAttribute>.GetCustomAttributes<Named>(false).Single().Name);
+            Assert.Empty(AttributeHelper<ServiceProviderAttribute>.GetCustomAttributes<Plain>(false));
+            Assert.True(AttributeHelper<ServiceProviderAttribute>.IsDeclared(typeof(Named), a => a.Name.EndsWith("Named")));
+            ServiceProviderAttribute lAttribute;
+            Assert.False(AttributeHelper<ServiceProviderAttribute>.TryGetAttribute(typeof(Plain), out lAttribute));
+            Assert.Empty(AttributeHelper<ObsoleteAttribute>.GetPropertyCustomAttributes<Holder>("Value", false));
+            Assert.Throws<ArgumentException>(() => AttributeHelper<ObsoleteAttribute>.GetPropertyCustomAttributes<Holder>("Missing", false));
+        }
+
+        public class Holder { public int Value { get; set; } }
+    }
+}
