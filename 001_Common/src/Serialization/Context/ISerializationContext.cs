@@ -1,3 +1,5 @@
+using System;
+
 namespace Common.Serialization.Context
 {
     /// <summary>
@@ -17,8 +19,9 @@ namespace Common.Serialization.Context
 
     /// <summary>
     /// The context a SerializationContextScope pushes: its state, user data and exit finalizers.
+    /// The scope disposes it on exit, which runs the finalizers of the outermost context.
     /// </summary>
-    public interface ISerializationContext
+    public interface ISerializationContext : IDisposable
     {
         SerializationState State { get; }
         void SetData<T>(object pKey, T pData);
