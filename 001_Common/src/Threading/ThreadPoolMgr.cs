@@ -526,6 +526,8 @@ private void BacklogTotalVerify(int pBacklogTotal)
             mMgr = pMgr;
 
             mThread = new Thread(this.ThreadMain);
+            // Must hold before any COM use on the thread, so it is set before the thread starts.
+            mThread.SetApartmentState(ApartmentState.MTA);
 
             if (pMgr.mThreadGroupName != null &&
                 pMgr.mThreadGroupName.Length > 0)
@@ -603,9 +605,6 @@ private void BacklogTotalVerify(int pBacklogTotal)
 
 				if (cLog.IsDebugEnabled) cLog.Debug("ThreadMain() starting Thread Pool thread");
 
-                // Must run before any COM use on this thread; setting it after start only works
-                // while the state is still unset.
-                Thread.CurrentThread.SetApartmentState(ApartmentState.MTA);
                 bool lFirst = true;
                 bool lKeepWorking = true;
                 WaitCallbackData lTask;
