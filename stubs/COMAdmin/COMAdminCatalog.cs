@@ -26,8 +26,22 @@ namespace COMAdmin
             return lObjects;
         }
 
-        internal static void Save(string pPath, List<Dictionary<string, object>> pObjects)
+        /// <summary>
+        /// Replaces a collection's saved objects; the collections under an object that is gone go too.
+        /// </summary>
+        internal static void Save(string pPath, string pKeyProperty, List<Dictionary<string, object>> pObjects)
         {
+            foreach (Dictionary<string, object> lOld in Saved(pPath))
+            {
+                if (!pObjects.Exists(o => Equals(o[pKeyProperty], lOld[pKeyProperty])))
+                {
+                    string lPrefix = pPath + "/" + lOld[pKeyProperty] + "/";
+                    foreach (string lChild in new List<string>(sSaved.Keys).FindAll(k => k.StartsWith(lPrefix)))
+                    {
+                        sSaved.Remove(lChild);
+                    }
+                }
+            }
             sSaved[pPath] = pObjects;
         }
 
@@ -123,7 +137,7 @@ namespace COMAdmin
         {
             lock (COMAdminCatalogClass.SyncRoot)
             {
-                COMAdminCatalogClass.Save(mPath, mObjects.ConvertAll(o => new Dictionary<string, object>(o.Properties)));
+                COMAdminCatalogClass.Save(mPath, mKeyProperty, mObjects.ConvertAll(o => new Dictionary<string, object>(o.Properties)));
             }
             return mObjects.Count;
         }
