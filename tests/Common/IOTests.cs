@@ -212,12 +212,44 @@ namespace Tests.Common
             Assert.Null(lZip.CompressFile(Path.Combine(mDir, "missing.bin")));
         }
 
+        // A program whose Main is: new EntryAssemblyRelativePath(args[0], true); run as the entry
+        // assembly of an application domain of its own, beside the test's folder.
+        private void RunEntryAssemblyRelativePathProgram(string pRelativePath)
+        {
+            System.Reflection.Emit.AssemblyBuilder lBuilder = AppDomain.CurrentDomain.DefineDynamicAssembly(
+                new System.Reflection.AssemblyName("MakesPath"), System.Reflection.Emit.AssemblyBuilderAccess.Save, mDir);
+            System.Reflection.Emit.TypeBuilder lType = lBuilder.DefineDynamicModule("MakesPath", "MakesPath.exe").DefineType("Program");
+            System.Reflection.Emit.MethodBuilder lMain = lType.DefineMethod("Main", System.Reflection.MethodAttributes.Static | System.Reflection.MethodAttributes.Public, typeof(void), new[] { typeof(string[]) });
+            System.Reflection.Emit.ILGenerator lIL = lMain.GetILGenerator();
+            lIL.Emit(System.Reflection.Emit.OpCodes.Ldarg_0);
+            lIL.Emit(System.Reflection.Emit.OpCodes.Ldc_I4_0);
+            lIL.Emit(System.Reflection.Emit.OpCodes.Ldelem_Ref);
+            lIL.Emit(System.Reflection.Emit.OpCodes.Ldc_I4_1);
+            lIL.Emit(System.Reflection.Emit.OpCodes.Newobj, typeof(EntryAssemblyRelativePath).GetConstructor(new[] { typeof(string), typeof(bool) }));
+            lIL.Emit(System.Reflection.Emit.OpCodes.Pop);
+            lIL.Emit(System.Reflection.Emit.OpCodes.Ret);
+            lType.CreateType();
+            lBuilder.SetEntryPoint(lMain);
+            lBuilder.Save("MakesPath.exe");
+            AppDomain lDomain = AppDomain.CreateDomain("MakesPath", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            try
+            {
+                lDomain.ExecuteAssembly(Path.Combine(mDir, "MakesPath.exe"), new[] { pRelativePath });
+            }
+            finally
+            {
+                AppDomain.Unload(lDomain);
+            }
+        }
+
         [Fact]
         public void PathsExpandAndAreCreated()
         {
+            RunEntryAssemblyRelativePathProgram("./made");
             Assert.Equal("/base/x/y", PathExpander.ExpandRelativePath("./x/y", "/base"));
             Assert.Equal("/abs", PathExpander.ExpandRelativePath("/abs", "/base"));
             Assert.Throws<ArgumentNullException>(() => PathExpander.ExpandRelativePath("", "/base"));
+            Assert.True(Directory.Exists(Path.Combine(mDir, "made")));
 
             string lTarget = Path.Combine(mDir, "a", "b", "c", "f.txt");
             Assert.Equal(0, PathUtil.EnsurePathExists(lTarget, -1));
