@@ -21,11 +21,14 @@ namespace Tests.Common
             Assert.Equal(2, lMap.GetKey("two"));
             Assert.Equal("one", lMap[1]);
             Assert.Throws<ArgumentException>(() => lMap.Add(3, "one"));
+            lMap[2] = "deux";
+            Assert.False(lMap.ContainsValue("two"));
+            Assert.Equal(2, lMap.GetKey("deux"));
             Assert.True(lMap.RemoveValue("one"));
             Assert.False(lMap.ContainsKey(1));
             Assert.True(lMap.Remove(2));
-            Assert.False(lMap.ContainsValue("two"));
-            Assert.False(lMap.RemoveValue("two"));
+            Assert.False(lMap.ContainsValue("deux"));
+            Assert.False(lMap.RemoveValue("deux"));
         }
 
         [Fact]

@@ -136,6 +136,12 @@ namespace Common.Collections
 			}
 			set
 			{
+				// The key's previous value leaves the inverse map, so no stale entry points at pKey.
+				TValue lOldValue;
+				if (mPrimaryMap.TryGetValue(pKey, out lOldValue))
+				{
+					mInverseMap.Remove(lOldValue);
+				}
 				mPrimaryMap[pKey] = value;
 				mInverseMap[value] = pKey;
 			}
