@@ -120,6 +120,7 @@ namespace Schedule
         {
             public IScheduledItem mSchedule;
             public Delegate mJob;
+            public ParameterInfo[] mParameters;
             public DateTime mNextRun;
         }
 
@@ -136,7 +137,7 @@ namespace Schedule
         {
             lock (mJobs)
             {
-                mJobs.Add(new Job { mSchedule = pSchedule, mJob = pJob });
+                mJobs.Add(new Job { mSchedule = pSchedule, mJob = pJob, mParameters = pJob.GetType().GetMethod("Invoke").GetParameters() });
             }
         }
 
@@ -202,7 +203,7 @@ namespace Schedule
                     if (lJob.mNextRun <= lNow)
                     {
                         Delegate lDelegate = lJob.mJob;
-                        object[] lArgs = Arguments(lDelegate.GetType().GetMethod("Invoke"), lJob.mNextRun);
+                        object[] lArgs = Arguments(lJob.mParameters, lJob.mNextRun);
                         ThreadPool.QueueUserWorkItem(delegate { lDelegate.DynamicInvoke(lArgs); });
                         lJob.mNextRun = lJob.mSchedule.NextRunTime(lNow);
                     }
@@ -211,13 +212,12 @@ namespace Schedule
             }
         }
 
-        private static object[] Arguments(MethodInfo pMethod, DateTime pDue)
+        private static object[] Arguments(ParameterInfo[] pParams, DateTime pDue)
         {
-            ParameterInfo[] lParams = pMethod.GetParameters();
-            object[] lArgs = new object[lParams.Length];
-            for (int i = 0; i < lParams.Length; i++)
+            object[] lArgs = new object[pParams.Length];
+            for (int i = 0; i < pParams.Length; i++)
             {
-                Type lType = lParams[i].ParameterType;
+                Type lType = pParams[i].ParameterType;
                 if (lType == typeof(DateTime))
                 {
                     lArgs[i] = pDue;

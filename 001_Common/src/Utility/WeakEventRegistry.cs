@@ -47,11 +47,6 @@ namespace Common.Utility
                 return mRemove.Target == pRemove.Target && lTarget == pHandler.Target && mMethod == pHandler.Method;
             }
 
-            public void Remove()
-            {
-                mRemove(mWeakDelegate);
-            }
-
             public void Handle(object pSender, EventArgs pArgs)
             {
                 Invoke(pSender, pArgs);
@@ -71,7 +66,7 @@ namespace Common.Utility
                     if (lTarget == null)
                     {
                         Forget(this);
-                        Remove();
+                        mRemove(mWeakDelegate);
                         return;
                     }
                 }
