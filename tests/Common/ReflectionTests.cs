@@ -43,32 +43,32 @@ namespace Tests.Common
         }
 
         [Fact]
-        public void DynamicAssemblyResolverResolvesARegisteredAssembly()
+        public void DynamicAssemblyResolverResolvesAReferencedAssembly()
         {
-            string lDir = Path.Combine(Path.GetTempPath(), "Resolver" + Guid.NewGuid().ToString("N"));
+            // Outside the application base, and with upper-case letters in its name.
+            string lDir = Path.Combine(Path.GetTempPath(), "Resolver" + Guid.NewGuid().ToString("N").ToUpper());
             Directory.CreateDirectory(lDir);
-            string lName = "Gen" + Guid.NewGuid().ToString("N");
-            AssemblyBuilder lBuilder = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(lName), AssemblyBuilderAccess.Save, lDir);
-            lBuilder.DefineDynamicModule(lName, lName + ".dll").DefineType("Generated", TypeAttributes.Public).CreateType();
-            lBuilder.Save(lName + ".dll");
-            Assembly lLoaded = Assembly.ReflectionOnlyLoadFrom(Path.Combine(lDir, lName + ".dll"));
-
-            // Runs before the resolver's handler and shows that the name went to resolution.
-            List<string> lAsked = new List<string>();
-            ResolveEventHandler lWatch = (s, a) => { lAsked.Add(a.Name); return null; };
-            AppDomain.CurrentDomain.AssemblyResolve += lWatch;
-            DynamicAssemblyResolver.Instance.RegisterForResolution(AppDomain.CurrentDomain, lDir, lLoaded);
+            string lDepName = "Dep" + Guid.NewGuid().ToString("N");
+            string lMainName = "Main" + Guid.NewGuid().ToString("N");
+            AssemblyBuilder lDep = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(lDepName), AssemblyBuilderAccess.Save, lDir);
+            Type lDepType = lDep.DefineDynamicModule(lDepName, lDepName + ".dll").DefineType("DepType", TypeAttributes.Public).CreateType();
+            AssemblyBuilder lMain = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(lMainName), AssemblyBuilderAccess.Save, lDir);
+            lMain.DefineDynamicModule(lMainName, lMainName + ".dll").DefineType("MainType", TypeAttributes.Public, lDepType).CreateType();
+            lDep.Save(lDepName + ".dll");
+            lMain.Save(lMainName + ".dll");
             try
             {
-                Assembly lResolved = Assembly.Load(lLoaded.FullName);
-                Assert.Equal(lLoaded.FullName, lResolved.FullName);
-                Assert.NotNull(lResolved.GetType("Generated"));
+                Assembly lLoaded = Assembly.LoadFrom(Path.Combine(lDir, lMainName + ".dll"));
+                DynamicAssemblyResolver.Instance.RegisterForResolution(AppDomain.CurrentDomain, lDir, lLoaded);
+                AssemblyName lDepRef = lLoaded.GetReferencedAssemblies().Single(a => a.Name == lDepName);
+                Assembly lResolved = Assembly.Load(lDepRef.FullName);
+                Assert.Equal(lDepRef.FullName, lResolved.FullName);
+                Assert.NotNull(lResolved.GetType("DepType"));
             }
             finally
             {
-                AppDomain.CurrentDomain.AssemblyResolve -= lWatch;
+                try { Directory.Delete(lDir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
             }
-            Assert.Contains(lLoaded.FullName, lAsked);
         }
     }
 }

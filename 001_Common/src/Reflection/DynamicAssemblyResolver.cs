@@ -26,10 +26,7 @@ namespace Common.Reflection
 			string lBasePathLower = pBasePath.ToLower();
 			Dictionary<string, AssemblyName> lAssmNameDict = new Dictionary<string, AssemblyName>();
 			RegisterForResolutionReferencedAssemblyCollector(lBasePathLower, pAssembly, lAssmNameDict, new Dictionary<string, bool>());
-			// The main assembly is keyed by full name but references by simple name, while lookups
-			// use args.Name; references therefore match only when the requested name is also
-			// simple.
-			lAssmNameDict[pAssembly.FullName] = pAssembly.GetName();
+			lAssmNameDict[pAssembly.GetName().Name] = pAssembly.GetName();
 			// Always true, because the main assembly was just added.
 			if (lAssmNameDict.Count > 0)
 			{
@@ -42,7 +39,7 @@ namespace Common.Reflection
 										bool lExists = false;
 										lock(lAssmNameDict)
 										{
-											lExists = lAssmNameDict.TryGetValue(args.Name, out lFoundAssmName);
+											lExists = lAssmNameDict.TryGetValue(new AssemblyName(args.Name).Name, out lFoundAssmName);
 										}
 										if (lExists)
 										{
@@ -60,7 +57,7 @@ namespace Common.Reflection
 												if (lAssemblyLocation != null)
 												{
 													lAssemblyLocation = Path.GetDirectoryName(lAssemblyLocation);
-													lAssemblyLocation = lAssemblyLocation + @"\" + lFoundAssmName.Name + ".dll";
+													lAssemblyLocation = Path.Combine(lAssemblyLocation, lFoundAssmName.Name + ".dll");
 												}
 												cLog.DebugFormat("Exception attempting to load assembly {0}, trying to load from {1} location", ex, lFoundAssmName.FullName, lAssemblyLocation);
 											}
@@ -84,7 +81,7 @@ namespace Common.Reflection
 												int lResolveCountRemaining = 0;
 												lock(lAssmNameDict)
 												{
-													lAssmNameDict.Remove(args.Name);
+													lAssmNameDict.Remove(new AssemblyName(args.Name).Name);
 													lResolveCountRemaining = lAssmNameDict.Count;
 												}
 												if (lResolveCountRemaining <= 0)
@@ -114,7 +111,7 @@ namespace Common.Reflection
             string lAssemblyLocation = pAssembly.Location;
             if (lAssemblyLocation != null)
             {
-                lAssemblyLocation = Path.GetDirectoryName(lAssemblyLocation).ToLower();
+                lAssemblyLocation = Path.GetDirectoryName(lAssemblyLocation);
             }
 
             foreach (AssemblyName iAssemblyName in pAssembly.GetReferencedAssemblies())
@@ -148,11 +145,11 @@ namespace Common.Reflection
                             {
                                 // With no CodeBase, assume the dll sits next to the referencing
                                 // assembly.
-                                lAssemblyLocationName = lAssemblyLocation + @"\" + iAssemblyName.Name + ".dll";
+                                lAssemblyLocationName = Path.Combine(lAssemblyLocation, iAssemblyName.Name + ".dll");
                             }
 
                             // But if our assembly location or code base are not in the base path, we will not consider it
-                            if (lAssemblyLocationName.Contains(pBasePath))
+                            if (lAssemblyLocationName.ToLower().Contains(pBasePath))
                             {
                                 try
                                 {
