@@ -185,6 +185,7 @@ namespace Tests.Common
 
             DynamicEmitCompiler.CreateSetHandler<Target, int>(typeof(Target), lField)(lTarget, 9);
             Assert.Equal(9, DynamicEmitCompiler.CreateGetHandler<int, Target>(typeof(Target), lField)(lTarget));
+            Assert.Equal(9, DynamicEmitCompiler.CreateGetHandler<object, Target>(typeof(Target), lField)(lTarget));
             Assert.Equal("made", DynamicEmitCompiler.CreateGetHandler<string, Target>(typeof(Target), lProperty, null)(lTarget));
             DynamicEmitCompiler.CreateSetHandler<Target, string>(typeof(Target), lProperty, null)(lTarget, "set");
             Assert.Equal("set", DynamicEmitCompiler.CreateGetHandler<object, Target>(typeof(Target), lProperty, null)(lTarget));

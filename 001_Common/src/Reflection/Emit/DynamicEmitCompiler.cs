@@ -222,9 +222,9 @@ namespace Common.Reflection.Emit
 				throw new ArgumentException(string.Format("Property {0} of type {1} must match the expected handler generic type {2}", fieldInfo.Name, fieldInfo.FieldType.AssemblyQualifiedName, typeof(FIELD_T).AssemblyQualifiedName));
 			}
 
-			// The dynamic method is declared to return the field's own type, not FIELD_T. This is
-			// why the return value is boxed below when FIELD_T is Object.
-			DynamicMethod lDynamicMethod = CreateGetDynamicMethod(type, typeof(INST_T), fieldInfo.FieldType);
+			// The dynamic method returns FIELD_T, so the field value is boxed below when FIELD_T
+			// is Object.
+			DynamicMethod lDynamicMethod = CreateGetDynamicMethod(type, typeof(INST_T), typeof(FIELD_T));
 
             //Define IL code bound within the method...
             ILGenerator lGenerator = lDynamicMethod.GetILGenerator();
