@@ -203,9 +203,14 @@ namespace Tests.Common
             Assert.Equal("data.bin", lHolder.OriginalFileName);
             string lPiece = Assert.Single(lHolder.GetProccesedFileList());
             Assert.True(File.Exists(lPiece));
+            // The pieces and the uncompressed copy lie in the folder named after the file, which
+            // the test's folder holds and removes.
+            string lFolder = Path.Combine(mDir, "data");
+            Assert.Equal(lFolder, Path.GetDirectoryName(lPiece));
 
             File.Delete(lPath);
             string lOut = lZip.UnCompressFile(lHolder);
+            Assert.Equal(Path.Combine(lFolder, "data.bin"), lOut);
             Assert.Equal(lBytes, File.ReadAllBytes(lOut));
             Assert.True(lZip.CleanFileHolderResource(lHolder));
             Assert.False(File.Exists(lPiece));

@@ -72,7 +72,7 @@ namespace Common.IO
 
                 // The pieces go in a subfolder named after the file without its extension, beside
                 // the source file. Create does nothing if the folder already exists.
-                lCompressedFileDirPath = Path.GetDirectoryName(lFileLocation) + "\\" + OriginalFileNameWithoutExtension;
+                lCompressedFileDirPath = Path.Combine(Path.GetDirectoryName(lFileLocation), OriginalFileNameWithoutExtension);
                 dirInfo = new DirectoryInfo(lCompressedFileDirPath);
                 dirInfo.Create();
 
@@ -84,7 +84,7 @@ namespace Common.IO
                 lFileHolder.OriginalFileName = Path.GetFileName(lFileLocation);
 
                 //Start at the first file piece...
-                lCompressedFileOutputName = lCompressedFileDirPath + "\\" + OriginalFileNameWithoutExtension + DateAndTime + "_" + NumberType;
+                lCompressedFileOutputName = Path.Combine(lCompressedFileDirPath, OriginalFileNameWithoutExtension + DateAndTime + "_" + NumberType);
 
                 //sets the allocated byte buffer size...
                 byte[] FileBuffer = new byte[ChunkSize];
@@ -113,7 +113,7 @@ namespace Common.IO
                             NumberType = Convert.ToString(Convert.ToInt32(NumberType) + 1);
 
                             //Increment to next pseudo file...
-                            lCompressedFileOutputName = lCompressedFileDirPath + "\\" + OriginalFileNameWithoutExtension + DateAndTime + "_" + NumberType;
+                            lCompressedFileOutputName = Path.Combine(lCompressedFileDirPath, OriginalFileNameWithoutExtension + DateAndTime + "_" + NumberType);
                             processedFile = File.Create(lCompressedFileOutputName);
                             compressionStream = new GZipStream(processedFile, CompressionMode.Compress);
                             CurrentFileLength = 0;
@@ -150,7 +150,7 @@ namespace Common.IO
             List<string> FileList = FileInfo.GetProccesedFileList();
 
             //Create the file...
-            string unZippedFileOutputPath = FileInfo.DirectoryOfProcessedFile + FileInfo.OriginalFileName;
+            string unZippedFileOutputPath = Path.Combine(FileInfo.DirectoryOfProcessedFile, FileInfo.OriginalFileName);
             // File.Create overwrites any existing file at that path.
             FileStream decompressedFileStream = File.Create(unZippedFileOutputPath);
 
