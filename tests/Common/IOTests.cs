@@ -121,6 +121,7 @@ namespace Tests.Common
             Assert.IsType<FileDigestRevision>(lSame);
             Assert.True(lFirst.DeepCompare(lSame));
             Assert.False(lFirst.DeepCompare(lChanged));
+            Assert.Equal(13, FileRevisionFactory.Instance.ConstructRevision(new MemoryStream(new byte[13])).FileLength);
 
             FileRevision lTimed;
             using (FileStream lStream = File.OpenRead(WriteFile("c.txt", "timed")))

@@ -22,7 +22,7 @@ namespace Common.IO
         public FileDigestRevision() : base((String)null) { }
 
         protected internal FileDigestRevision (Stream pStream)
-            : base(GetStreamName(pStream))
+            : base(pStream)
         {
             // ComputeHash reads from the stream's current position to its end and leaves it there.
             // Rewind the stream before reading it again.
