@@ -368,7 +368,7 @@ namespace Common.Data.Sql.SqlLegacyFileStream
 			using(SqlCommand UpdateCmd = new SqlCommand(aUpdateQuery, mConnection))
 			{
 				UpdateCmd.Parameters.AddWithValue("@p_Key", Key);
-				UpdateCmd.Parameters.AddWithValue("@p_Data", new byte[] {0});
+				UpdateCmd.Parameters.AddWithValue("@p_Data", new byte[0]);
 
 				UpdateCmd.ExecuteNonQuery();
 			}
