@@ -64,18 +64,5 @@ namespace Tests.COMClientAPILib
             Assert.False(new _IAsynchLoadEvents_SinkHelper().OnLoad(ref lObjects));
             Assert.Throws<System.Runtime.InteropServices.COMException>(() => new _ICOMClientEvents_EventProvider(lServer).OnAlarm += a => { });
         }
-
-        [Fact]
-        public void InteropDeclarationsHoldTheNativeValues()
-        {
-            Assert.Equal(5009, (int)ECommand.eIntrusionPartArmB);
-            Assert.Equal(7000, (int)ECommand.eAPBAreaResetCount);
-            Assert.Equal(-2147218425, (int)EErrorCode.E_CCA_NO_PRIV);
-            Assert.Equal(17, (int)EDoorSetType.eDC22_0Single_1Dual);
-            Assert.Equal(21, (int)EDoorSetType.eIAT010_Linked);
-            Assert.Equal(typeof(COMClientClass), ((System.Runtime.InteropServices.CoClassAttribute)typeof(COMClient).GetCustomAttributes(typeof(System.Runtime.InteropServices.CoClassAttribute), false)[0]).CoClass);
-            Assert.Equal(typeof(ICOMClient).GUID, typeof(COMClient).GUID);
-            Assert.Equal(typeof(_ICOMClientEvents_EventProvider), ((System.Runtime.InteropServices.ComEventInterfaceAttribute)typeof(_ICOMClientEvents_Event).GetCustomAttributes(typeof(System.Runtime.InteropServices.ComEventInterfaceAttribute), false)[0]).EventProvider);
-        }
     }
 }

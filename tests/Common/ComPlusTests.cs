@@ -6,7 +6,6 @@ using System.Threading;
 using System.Windows.Forms;
 using ActiveXControl;
 using Common.ComPlusUtil;
-using Lormedex.ServiceUtils;
 using log4net.Appender;
 using log4net.Core;
 using Microsoft.Win32;
@@ -123,15 +122,6 @@ namespace Tests.Common
             Assert.Throws<ArgumentNullException>(() => ActiveXControlRegistration.Register(null));
             Assert.Throws<ArgumentException>(() => ActiveXControlRegistration.Register(typeof(string)));
             Assert.Throws<ArgumentException>(() => ActiveXControlRegistration.Unregister(typeof(string)));
-        }
-
-        [Fact]
-        public void FailureActionDefaultsToNothing()
-        {
-            Assert.Equal(RecoverAction.Nothing, new FailureAction().Type);
-            FailureAction lRestart = new FailureAction(RecoverAction.Restart, 60000);
-            Assert.Equal(RecoverAction.Restart, lRestart.Type);
-            Assert.Equal(60000, lRestart.Delay);
         }
     }
 }

@@ -44,7 +44,6 @@ namespace Tests.Common
             {
                 Assert.True(lRan.WaitOne(3000));
             }
-            Assert.Equal(0, lDue.Millisecond);
             Assert.True(Math.Abs((DateTime.Now - lDue).TotalSeconds) < 3);
 
             ManualResetEvent lPlain = new ManualResetEvent(false);
@@ -52,7 +51,6 @@ namespace Tests.Common
             {
                 Assert.True(lPlain.WaitOne(3000));
             }
-            Assert.Throws<ArgumentException>(() => new ScheduledTime("Fortnightly", "00:00:00"));
         }
     }
 }

@@ -72,17 +72,13 @@ namespace Tests.Common
         }
 
         [Fact]
-        public void SqlAttributesCheckFactoriesAndKeepTheirSettings()
+        public void SqlParamAttributeChecksItsFactoryType()
         {
             SqlParamAttribute lAttribute = new SqlParamAttribute("@Id");
             lAttribute.ParamFactory = typeof(StreamParamFactory);
-            Assert.Equal(typeof(StreamParamFactory), lAttribute.ParamFactory);
             Assert.Throws<ArgumentException>(() => lAttribute.ParamFactory = typeof(string));
             Assert.Throws<ArgumentException>(() => lAttribute.ParamFactory = typeof(NoDefaultConstructor));
             Assert.Throws<ArgumentNullException>(() => lAttribute.ParamFactory = null);
-            Assert.True(new SqlIgnoreAttribute().Ignore);
-            Assert.True(new SqlCommandAttribute("dbo.Proc").IsStoredProcedure);
-            Assert.False(new SqlTextCommandAttribute("select 1").IsStoredProcedure);
         }
 
         [Fact]

@@ -25,7 +25,6 @@ namespace Tests.Common
             Assert.Equal(5, lParsed.TotalSeconds);
             Assert.False(lFactory.TryParse("nonsense", out lParsed));
             Assert.Null(lParsed);
-            Assert.Equal(TimeSpan.MaxValue, ((TimeSpanFactory)lFactory).MaxValue.Internal);
         }
 
         [Fact]

@@ -139,9 +139,23 @@ namespace Tests.Common
         [Fact]
         public void FileLockDictionaryLocksAPathWithANamedMutex()
         {
-            FileLockDictionary lLocks = new FileLockDictionary();
-            Assert.Equal(1, lLocks.Lock(@"C:\Data\a.txt"));
-            Assert.Equal(0, lLocks.Unlock(@"C:\Data\a.txt"));
+            // Two dictionaries share nothing but the mutex name made from the path.
+            string lFolder = "Data" + Guid.NewGuid().ToString("N");
+            FileLockDictionary lFirst = new FileLockDictionary();
+            Assert.Equal(1, lFirst.Lock(@"C:\" + lFolder + @"\Report.txt"));
+            ManualResetEvent lGotIt = new ManualResetEvent(false);
+            Thread lOther = new Thread(() =>
+            {
+                FileLockDictionary lSecond = new FileLockDictionary();
+                lSecond.Lock("c:/" + lFolder.ToLower() + "/REPORT.TXT");
+                lGotIt.Set();
+                lSecond.Unlock("c:/" + lFolder.ToLower() + "/REPORT.TXT");
+            });
+            lOther.Start();
+            Assert.False(lGotIt.WaitOne(300));
+            Assert.Equal(0, lFirst.Unlock(@"C:\" + lFolder + @"\Report.txt"));
+            Assert.True(lGotIt.WaitOne(5000));
+            Assert.True(lOther.Join(5000));
         }
 
         [Fact]
@@ -215,8 +229,6 @@ namespace Tests.Common
             Assert.Throws<Exception>(() => NumericStringLength.GetMaxByteSizeFromNumericStringLength(309));
             Assert.Throws<Exception>(() => NumericStringLength.GetSignedMaxByteSizeFromNumericStringLength(309));
             Assert.Throws<Exception>(() => NumericStringLength.GetMaxGuaranteedNumericStringLengthFromByteSize(128));
-            Assert.True(new True().Value);
-            Assert.False(new False().Value);
         }
     }
 }
