@@ -3,7 +3,7 @@ using System;
 namespace Common.ServiceProvider
 {
     /// <summary>
-    /// Thrown when a provider cannot be registered: its key is null or already taken.
+    /// Thrown when a provider cannot be registered because its key is already taken.
     /// </summary>
     [Serializable]
     public class ServiceProviderRegistryException : ApplicationException

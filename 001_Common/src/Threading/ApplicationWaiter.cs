@@ -3,9 +3,6 @@ using System.Threading;
 
 namespace Common.Threading
 {
-    /// <summary>
-    /// The one place the library makes a thread wait.
-    /// </summary>
     public class ApplicationWaiter
     {
         private static readonly ApplicationWaiter sInstance = new ApplicationWaiter();

@@ -1,5 +1,3 @@
-using System;
-
 namespace Common.Utility
 {
     // SafeEventDispatcher loads ParameterizedDelegate`N by name, so every arity keeps this name.
