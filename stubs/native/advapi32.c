@@ -10,6 +10,9 @@
 
 #define MAX_SERVICES 64
 #define FIRST_SERVICE_HANDLE 100
+/* Above the 32-bit range, as handles in a 64-bit process can be. */
+#define SCM_HANDLE ((intptr_t)0x180000001LL)
+#define LOCK_HANDLE ((intptr_t)0x180000002LL)
 
 typedef struct {
     int mOpen;
@@ -65,17 +68,17 @@ static Service *Find(intptr_t pHandle)
 intptr_t OpenSCManager(const char *pMachineName, const char *pDatabaseName, int pDesiredAccess)
 {
     (void)pMachineName; (void)pDatabaseName; (void)pDesiredAccess;
-    return 1;
+    return SCM_HANDLE;
 }
 
 intptr_t LockServiceDatabase(intptr_t pSCManager)
 {
-    return pSCManager == 1 ? 2 : 0;
+    return pSCManager == SCM_HANDLE ? LOCK_HANDLE : 0;
 }
 
 int UnlockServiceDatabase(intptr_t pLock)
 {
-    return pLock == 2;
+    return pLock == LOCK_HANDLE;
 }
 
 intptr_t OpenService(intptr_t pSCManager, const char *pServiceName, int pDesiredAccess)
@@ -84,7 +87,7 @@ intptr_t OpenService(intptr_t pSCManager, const char *pServiceName, int pDesired
     FILE *lIn;
     int i;
     (void)pDesiredAccess;
-    if (pSCManager != 1 || !pServiceName)
+    if (pSCManager != SCM_HANDLE || !pServiceName)
         return 0;
     for (i = 0; i < MAX_SERVICES && sServices[i].mOpen; i++)
         ;

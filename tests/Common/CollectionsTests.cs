@@ -21,7 +21,10 @@ namespace Tests.Common
             Assert.Equal(2, lMap.GetKey("two"));
             Assert.Equal("one", lMap[1]);
             Assert.Throws<ArgumentException>(() => lMap.Add(3, "one"));
+            Assert.False(lMap.ContainsKey(3));
             lMap[2] = "deux";
+            Assert.Throws<ArgumentException>(() => lMap[1] = "deux");
+            Assert.Equal("one", lMap[1]);
             Assert.False(lMap.ContainsValue("two"));
             Assert.Equal(2, lMap.GetKey("deux"));
             Assert.True(lMap.RemoveValue("one"));

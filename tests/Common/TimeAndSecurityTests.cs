@@ -34,8 +34,9 @@ namespace Tests.Common
             Assert.True(lKey.Equals("secret-42"));
             Assert.True(lKey.Equals(new SessionKey<string>("secret-42")));
             Assert.False(lKey.Equals(null));
-            Assert.Equal("secret-42", lKey.ToString());
-            Assert.Equal("*", lKey.ToPublicString());
+            Assert.Equal("key *", string.Format("key {0}", lKey));
+            Guid lGuid = Guid.NewGuid();
+            Assert.True(new SessionKey<Guid>(lGuid).Equals(new SessionKey<Guid>(lGuid)));
         }
 
         [Fact]

@@ -75,10 +75,14 @@ namespace Common.Collections
 		#region IDictionary<TKey,TValue> Members
 
 		/// <summary>
-		/// The key is added first, so a duplicate key throws before either dictionary changes.
+		/// A value already mapped, and then a duplicate key, throw before either dictionary changes.
 		/// </summary>
 		public void Add(TKey key, TValue value)
 		{
+			if(mInverseMap.ContainsKey(value))
+			{
+				throw new System.ArgumentException("An item with the same value has already been added.");
+			}
 			mPrimaryMap.Add(key, value);
 			mInverseMap.Add(value, key);
 		}
@@ -136,7 +140,13 @@ namespace Common.Collections
 			}
 			set
 			{
-				// The key's previous value leaves the inverse map, so no stale entry points at pKey.
+				// A value owned by another key throws before any change; the key's previous value
+				// leaves the inverse map, so no stale entry points at pKey.
+				TKey lOwner;
+				if(mInverseMap.TryGetValue(value, out lOwner) && mPrimaryMap.Comparer.Equals(lOwner, pKey) == false)
+				{
+					throw new System.ArgumentException("The value is already mapped from another key.");
+				}
 				TValue lOldValue;
 				if (mPrimaryMap.TryGetValue(pKey, out lOldValue))
 				{

@@ -249,7 +249,7 @@ namespace Common.ComPlusUtil
 
                 // Returns quietly when the SCM cannot be opened or locked. The service exists by
                 // then, but its path, display name and description are left unchanged.
-                if (scman.ToInt32() <= 0)
+                if (scman.ToInt64() <= 0)
                 {
                     return;
                 }
@@ -257,7 +257,7 @@ namespace Common.ComPlusUtil
                 // The database lock is released in finally, before the SCM handle is closed.
                 hLock = LockServiceDatabase(scman);
 
-                if (hLock.ToInt32() <= 0)
+                if (hLock.ToInt64() <= 0)
                 {
                     return;
                 }
@@ -360,7 +360,7 @@ namespace Common.ComPlusUtil
                                                         string lpServiceName,
                                                         int dwDesiredAccess);
 
-        [DllImport("advapi32.dll")]
+        [DllImport("advapi32.dll", SetLastError = true)]
         private static extern bool ChangeServiceConfig(IntPtr hService,
                                                               UInt32 dwServiceType,
                                                               UInt32 dwStartType,
@@ -382,7 +382,7 @@ namespace Common.ComPlusUtil
         [DllImport("advapi32.dll")]
         private static extern bool UnlockServiceDatabase(IntPtr hSCManager);
 
-        [DllImport("advapi32.dll", EntryPoint = "ChangeServiceConfig2")]
+        [DllImport("advapi32.dll", EntryPoint = "ChangeServiceConfig2", SetLastError = true)]
         public static extern bool ChangeServiceDescription(IntPtr hService,
                                                                  int dwInfoLevel,
                                                                  [MarshalAs(UnmanagedType.Struct)]ref SERVICE_DESCRIPTION lpInfo);

@@ -18,13 +18,17 @@ namespace Common.Security
         }
 
         /// <summary>
-        /// Compares the wrapped key with obj.ToString(). A plain string equal to the key matches,
-        /// and so does another SessionKey through its ToString.
+        /// Compares the wrapped key with another SessionKey's key, or else with obj.ToString(), so
+        /// a plain string equal to the key matches.
         /// </summary>
         public override bool Equals(object obj)
         {
             if ((obj == null) || (mSessionKey == null))
                 return false;
+
+            SessionKey<T> aOther = obj as SessionKey<T>;
+            if (aOther != null)
+                return mSessionKey.Equals(aOther.mSessionKey);
 
             string aString = obj.ToString();
 
@@ -43,8 +47,8 @@ namespace Common.Security
 
         public override string  ToString()
         {
-            // Returns the real key. Logging should use ToPublicString instead.
-            return mSessionKey.ToString();
+            // Masked, so a key that reaches a log message stays hidden; Value holds the real key.
+            return ToPublicString();
         }
 
         /// <summary>
