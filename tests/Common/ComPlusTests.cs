@@ -92,7 +92,7 @@ namespace Tests.Common
         public void CustomSurrogateRegistersUntilUnregistered()
         {
             MemoryAppender lAppender = LogCapture.Start();
-            CustomSurrogate lSurrogate = CustomSurrogate.getInstance();
+            CustomSurrogate lSurrogate = new CustomSurrogate();
             lSurrogate.Register(Guid.NewGuid().ToString());
             Assert.False(lSurrogate.IsUnregistered());
             Thread.Sleep(200);

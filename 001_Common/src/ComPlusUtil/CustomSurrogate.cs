@@ -62,8 +62,7 @@ namespace Common.ComPlusUtil
                     Interlocked.Exchange(ref mOwnerSurrogateObj.mSurrogateThreadIdSet, 1);
 
                     // Registers again each time the call returns, until Unregister has been
-                    // called. The flag is read from the shared instance, not from
-                    // mOwnerSurrogateObj.
+                    // called on mOwnerSurrogateObj.
                     do
                     {
                         // mAppId must be a GUID string; otherwise Guid throws FormatException. The
@@ -105,7 +104,7 @@ namespace Common.ComPlusUtil
                         // service is de-activated.  If we still need to run, then we need to
                         // go back and restart the CoRegisterSurrogateEx() method...
                         //
-                    } while (!CustomSurrogate.getInstance().IsUnregistered());
+                    } while (!mOwnerSurrogateObj.IsUnregistered());
 
 
                     if (cLog.IsInfoEnabled)
@@ -149,13 +148,9 @@ namespace Common.ComPlusUtil
 
         private static readonly ILog cLog = LogFactory.GetLogger(typeof(CustomSurrogate));
 
-        [DllImport("ole32.dll", PreserveSig=false)]
+        [DllImport("ole32.dll")]
         private static extern int CoRegisterSurrogateEx(ref Guid appId, IntPtr unused);
 
-        /// <summary>
-        /// The registration loop checks only this shared instance, so any surrogate is stopped
-        /// through getInstance().Unregister.
-        /// </summary>
         private static CustomSurrogate sSurrogate = new CustomSurrogate();
 
         public CustomSurrogate()
