@@ -8,7 +8,7 @@ namespace Tests.Common
 {
     public class CommandLineTests
     {
-        public enum Mode { Fast, Full, Fallback }
+        public enum Mode { Fast, Full, Fallback, Fall }
 
         private static CommandLineSwitchRegistrar Registrar(out ISwitchValue<string> pLog, out ISwitchValue<int> pCount, out ISwitchValue<Mode> pMode)
         {
@@ -16,7 +16,7 @@ namespace Tests.Common
             pLog = lRegistrar.Register(new SwitchString("log", SwitchUsage.Required, null, "Log file", new List<string> { "l" }));
             pCount = lRegistrar.Register(new SwitchInt("count", SwitchUsage.Optional, 7, "Count", null));
             pMode = lRegistrar.Register(new SwitchEnum<Mode>("mode", SwitchUsage.Optional, Mode.Fast, "Mode", null,
-                new List<EnumSymbol<Mode>> { new EnumSymbol<Mode>(Mode.Fast), new EnumSymbol<Mode>(Mode.Full), new EnumSymbol<Mode>(Mode.Fallback) }));
+                new List<EnumSymbol<Mode>> { new EnumSymbol<Mode>(Mode.Fast), new EnumSymbol<Mode>(Mode.Full), new EnumSymbol<Mode>(Mode.Fallback), new EnumSymbol<Mode>(Mode.Fall) }));
             return lRegistrar;
         }
 
@@ -30,6 +30,9 @@ namespace Tests.Common
             Assert.Equal(12, lCount.Value);
             Assert.Equal(Mode.Full, lMode.Value);
             Assert.Equal(12, lRegistrar.Values["count"].ValueObj);
+
+            lRegistrar.Parse(new[] { "/log:x", "/mode:FALL" });
+            Assert.Equal(Mode.Fall, lMode.Value);
 
             lRegistrar.Parse(new[] { "/log:x" });
             Assert.Equal(7, lCount.Value);

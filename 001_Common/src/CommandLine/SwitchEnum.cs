@@ -28,6 +28,11 @@ namespace Common.CommandLine
             List<EnumSymbol<T>> matches = new List<EnumSymbol<T>>();
             foreach (EnumSymbol<T> item in mSymbols)
             {
+                // A symbol given whole is taken even when it is the prefix of another symbol.
+                if (string.Equals(item.Symbol, value, StringComparison.InvariantCultureIgnoreCase))
+                {
+                    return new SwitchValue<T>(this, item.Value);
+                }
                 if (item.Symbol.StartsWith(value, true, CultureInfo.InvariantCulture))
                 {
                     matches.Add(item);
