@@ -35,6 +35,7 @@ namespace Tests.Common
             Assert.Throws<ArgumentException>(() => lBlock.Get("Missing"));
             Assert.True(lBlock.GetBool("Flag"));
             Assert.False(lBlock.GetBool("Broken"));
+            Assert.True(lBlock.GetBool("Broken", true));
             Assert.True(lBlock.GetBool("Missing", true));
             Assert.Equal(42, lBlock.GetInt("Count"));
             Assert.Equal(5, lBlock.GetInt("Broken", 5));
@@ -53,7 +54,12 @@ namespace Tests.Common
         private class Watcher : IConfigurationChangedWatcher
         {
             public string mChanged;
-            public void onChanged(string pSectionName) { mChanged = pSectionName; }
+            public object mCookie;
+            public void onChanged(string pSectionName)
+            {
+                mChanged = pSectionName;
+                if (mCookie != null) Settings.unWatch(mCookie);
+            }
         }
 
         [Fact]
@@ -61,8 +67,11 @@ namespace Tests.Common
         {
             Watcher lWatcher = new Watcher();
             object lCookie = Settings.watch(lWatcher);
+            Watcher lOnce = new Watcher();
+            lOnce.mCookie = Settings.watch(lOnce);
             new Settings { Name = "first" }.save();
             Assert.Equal("ConfigurationTests.Settings", lWatcher.mChanged);
+            Assert.Equal("ConfigurationTests.Settings", lOnce.mChanged);
 
             int lLoadedBefore = Settings.sLoaded;
             Settings lLoaded = Settings.load();
@@ -71,13 +80,14 @@ namespace Tests.Common
             Assert.Equal(lLoadedBefore + 1, Settings.sLoaded);
 
             Settings.unWatch(lCookie);
-            lWatcher.mChanged = null;
+            lWatcher.mChanged = lOnce.mChanged = null;
             string lFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ConfigurationTests.Settings.config");
             File.WriteAllText(lFile, File.ReadAllText(lFile).Replace(">first<", ">edited<"));
             Assert.Equal("first", Settings.load().Name);
             Assert.Equal("edited", Settings.reload().Name);
             new Settings { Name = "second" }.save();
             Assert.Null(lWatcher.mChanged);
+            Assert.Null(lOnce.mChanged);
         }
 
         [Fact]

@@ -90,8 +90,11 @@ namespace Common.Configuration
 			else
 			{
 				bool lReturnValue = pDefaultValue;
-				// Accepts "true" or "false" in any letter case.
-				Boolean.TryParse(lValue.Trim(), out lReturnValue);
+				// Accepts "true" or "false" in any letter case; other text gives pDefaultValue.
+				if(!Boolean.TryParse(lValue.Trim(), out lReturnValue))
+				{
+					lReturnValue = pDefaultValue;
+				}
 
 				return lReturnValue;
 			}

@@ -33,12 +33,11 @@ namespace Common.Configuration
 
 		private void ConfigurationManager_ConfigurationChanged(object sender, ConfigurationChangedEventArgs e)
 		{
-			// Watchers are called while this lock is held and the list is being enumerated. A
-			// watcher that calls watchConfiguration or unWatchConfiguration from onChanged changes
-			// the ArrayList mid-enumeration, and the enumerator throws InvalidOperationException.
+			// Watchers are called while this lock is held, over a copy of the list, so a watcher
+			// may call watchConfiguration or unWatchConfiguration from onChanged.
 			lock(this.aWatchedKeyCol)
 			{
-				IEnumerator iEnum = this.aWatchedKeyCol.GetEnumerator();
+				IEnumerator iEnum = new ArrayList(this.aWatchedKeyCol).GetEnumerator();
 				while(iEnum.MoveNext())
 				{
 					Pair pair = (Pair)iEnum.Current;
