@@ -46,6 +46,7 @@ namespace Tests.Common
             SqlParameter lParam = lFactory.Make(lTemplate, lMemory);
             Assert.Equal(SqlDbType.Image, lParam.SqlDbType);
             Assert.Equal(3, lParam.Size);
+            Assert.Equal(new byte[] { 7, 8 }, (byte[])lFactory.Make(lTemplate, new MemoryStream(new byte[] { 7, 8 })).Value);
 
             string lPath = Path.GetTempFileName();
             try
@@ -53,6 +54,7 @@ namespace Tests.Common
                 File.WriteAllBytes(lPath, new byte[] { 4, 5 });
                 using (FileStream lFile = File.OpenRead(lPath))
                 {
+                    lFile.ReadByte();
                     lParam = lFactory.Make(lTemplate, lFile);
                 }
                 Assert.Equal(new byte[] { 4, 5 }, (byte[])lParam.Value);

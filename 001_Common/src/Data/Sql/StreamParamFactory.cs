@@ -30,20 +30,25 @@ namespace Common.Data.Sql
 
       byte[] lStreamData = null;
 
-      // GetBuffer can return an array longer than the data. Size, taken from Length, bounds what
-      // is sent.
       MemoryStream lMemoryStream = lStream as MemoryStream;
       if (lMemoryStream != null)
       {
-        // if we got a memory stream, then get the buffer directly
-        lStreamData = lMemoryStream.GetBuffer();
+        // if we got a memory stream, then copy its data directly, which works for one built over
+        // an array whose buffer is not exposed
+        lStreamData = lMemoryStream.ToArray();
       }
       else
       {
-        // otherwise, read the stream into a buffer
+        // otherwise, read the whole stream into a buffer, as many Reads as it takes
         lStreamData = new byte[lStreamSize];
-        // Size becomes the count this single Read returns, which can be less than Length.
-        lStreamSize = lStream.Read(lStreamData, 0, lStreamSize);
+        lStream.Position = 0;
+        lStreamSize = 0;
+        int lRead;
+        while (lStreamSize < lStreamData.Length
+          && (lRead = lStream.Read(lStreamData, lStreamSize, lStreamData.Length - lStreamSize)) > 0)
+        {
+          lStreamSize += lRead;
+        }
       }
 
       // The template is cloned so the shared template keeps its own settings when Size, Value and
