@@ -161,7 +161,16 @@ namespace Common.Data.Sql.SqlLegacyFileStream
 			// pConnectionDetails.
 			this.mConnection = new SqlConnection(pConnectionDetails.ConnectionString);
 			
-			CommonConstruct();
+			try
+			{
+				CommonConstruct();
+			}
+			catch
+			{
+				// No object is returned, so the owned connection is closed here.
+				this.mConnection.Close();
+				throw;
+			}
 		}
 		
 		/// <param name="pTable"> The table name. Multiple Source objects can
@@ -305,14 +314,14 @@ namespace Common.Data.Sql.SqlLegacyFileStream
 					using(SqlDataReader sdr =
 						cmd.ExecuteReader())
 					{
-						// True only when at least one row matches Key. Errors are swallowed and
-						// also give false.
+						// True only when at least one row matches Key. Errors reach the caller,
+						// so a failed check is not taken for a missing row.
 						aRetVal = sdr.HasRows;
 					}
 				}
 				catch(Exception)
 				{
-					aRetVal = false;
+					throw;
 				}
 			}
 
