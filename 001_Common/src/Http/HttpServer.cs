@@ -44,9 +44,10 @@ namespace Common.Http
 
       mRequestHandler = pRequestHandler;
 
-      Interlocked.Increment(ref mIsStarted);
-
       mListener.Start();
+
+      // Counted as started only once the listener runs, so a failed Start can be tried again.
+      Interlocked.Increment(ref mIsStarted);
 
       if (cLog.IsInfoEnabled)
       {
@@ -100,10 +101,17 @@ namespace Common.Http
 
       try
       {
-        HttpListenerContext lContext = mListener.EndGetContext(result);
-        // The next accept is queued before this request is processed, so further requests are
-        // taken while the handler runs.
-        mListener.BeginGetContext(new AsyncCallback(WebRequestCallback), mListener);
+        HttpListenerContext lContext;
+        try
+        {
+          lContext = mListener.EndGetContext(result);
+        }
+        finally
+        {
+          // The next accept is queued before this request is processed, so further requests are
+          // taken while the handler runs, and also after an accept that failed.
+          mListener.BeginGetContext(new AsyncCallback(WebRequestCallback), mListener);
+        }
 
         ProcessRequest(lContext);
       }
