@@ -11,6 +11,13 @@ namespace Common.Reflection
 	{
         private static readonly ILog cLog = LogFactory.GetLogger(typeof(DynamicAssemblyResolver));
 
+        /// <summary>
+        /// Set while this thread's handler loads by name, so the resolve event that a failed load
+        /// raises again is declined instead of re-entering the handler.
+        /// </summary>
+        [ThreadStatic]
+        private static bool tLoadingByName;
+
         private DynamicAssemblyResolver()
 		{
 		}
@@ -41,7 +48,7 @@ namespace Common.Reflection
 										{
 											lExists = lAssmNameDict.TryGetValue(new AssemblyName(args.Name).Name, out lFoundAssmName);
 										}
-										if (lExists)
+										if (lExists && !tLoadingByName)
 										{
 											#region Retrieve Assembly From Disk
 											Assembly lFoundAssembly = null;
@@ -49,6 +56,7 @@ namespace Common.Reflection
 											try
 											{
                                                 cLog.DebugFormat("DynamicAssemblyResolver::RegisterForResolution() trying to load\nAssembly:({0})", null, lFoundAssmName);
+												tLoadingByName = true;
 												lFoundAssembly = Assembly.Load(lFoundAssmName);
 											}
 											catch (Exception ex)
@@ -60,6 +68,10 @@ namespace Common.Reflection
 													lAssemblyLocation = Path.Combine(lAssemblyLocation, lFoundAssmName.Name + ".dll");
 												}
 												cLog.DebugFormat("Exception attempting to load assembly {0}, trying to load from {1} location", ex, lFoundAssmName.FullName, lAssemblyLocation);
+											}
+											finally
+											{
+												tLoadingByName = false;
 											}
 											if (lFoundAssembly == null)
 											{
