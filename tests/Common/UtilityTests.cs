@@ -188,6 +188,7 @@ namespace Tests.Common
         private static readonly List<string> sCalls = new List<string>();
         private static void NameFirst(string pName, int pValue) { sCalls.Add(pName + pValue); }
         private static void ValueFirst(string pName, int pValue) { sCalls.Add(pValue + pName); }
+        private static long Scaled(int pValue) { return pValue * 10000000000L; }
 
         [Fact]
         public void DynamicEmitCompilerReachesPrivateMembers()
@@ -203,6 +204,8 @@ namespace Tests.Common
             Assert.Equal("made", DynamicEmitCompiler.CreateGetHandler<string, Target>(typeof(Target), lProperty, null)(lTarget));
             DynamicEmitCompiler.CreateSetHandler<Target, string>(typeof(Target), lProperty, null)(lTarget, "set");
             Assert.Equal("set", DynamicEmitCompiler.CreateGetHandler<object, Target>(typeof(Target), lProperty, null)(lTarget));
+            Assert.Equal(90000000000L, DynamicEmitCompiler.CreateGetHandler<object, Target>(typeof(Target), typeof(Target).GetProperty("Secret"),
+                typeof(UtilityTests).GetMethod("Scaled", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))(lTarget));
 
             sCalls.Clear();
             ParameterizedDelegate<string, int> lBoth = DynamicEmitCompiler.CreateMultiCallHandler<string, int>(typeof(Target),

@@ -167,6 +167,7 @@ namespace Common.Reflection.Emit
 				lGenerator.Emit(OpCodes.Call, lGetMethod);
 			}
 
+			Type lValueType = propertyInfo.PropertyType;
 			if (pConvertMethod != null)
 			{
 				ParameterInfo[] lC2PArr = pConvertMethod.GetParameters();
@@ -178,15 +179,17 @@ namespace Common.Reflection.Emit
 				}
 				lGenerator.Emit(OpCodes.Call, pConvertMethod);
 				// After conversion the value is unboxed back to the property type when the
-				// converter returned Object. This lets the box step below treat it as the
-				// property's own type.
-				UnboxIfNecessary(lGenerator, propertyInfo.PropertyType, pConvertMethod.ReturnType);
+				// converter returned Object; otherwise it keeps the converter's return type.
+				if (UnboxIfNecessary(lGenerator, propertyInfo.PropertyType, pConvertMethod.ReturnType) == false)
+				{
+					lValueType = pConvertMethod.ReturnType;
+				}
 			}
 
-            // The dynamic method returns PROP_T, so a value-type property is boxed only when
-            // PROP_T is Object. Any other mismatch between PROP_T and the property type is not
+            // The dynamic method returns PROP_T, so a value-type value is boxed only when
+            // PROP_T is Object. Any other mismatch between PROP_T and the value's type is not
             // converted here.
-            BoxIfNecessary(lGenerator, typeof(PROP_T), propertyInfo.PropertyType);
+            BoxIfNecessary(lGenerator, typeof(PROP_T), lValueType);
             lGenerator.Emit(OpCodes.Ret);
 
 			//Construct a delegate type used
