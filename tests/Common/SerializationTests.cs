@@ -113,12 +113,13 @@ namespace Tests.Common
                     Assert.Equal(5, SerializationContextScope.Current.GetData<int>("k"));
                     SerializationContextScope.Current.AddExitFinalizer("c", () => lRun.Add("c"));
                     Assert.True(SerializationContextScope.Current.RemoveExitFinalizer("c"));
+                    SerializationContextScope.Current.AddExitFinalizer("c", () => lRun.Add("c again"));
                     Assert.Throws<InvalidOperationException>(() => SerializationContextScope.Current.AddExitFinalizer("a", () => lRun.Add("dup")));
                 }
                 Assert.Empty(lRun);
                 Assert.Equal(0, SerializationContextScope.Current.GetData<int>("missing"));
             }
-            Assert.Equal(new[] { "a", "b", "dup" }, lRun);
+            Assert.Equal(new[] { "a", "b", "c again" }, lRun);
             Assert.Null(SerializationContextScope.Current);
         }
     }

@@ -291,8 +291,8 @@ namespace Common.Serialization.Context
 
         public void AddExitFinalizer(object pKey, ExitContextScopeFinalizer pFinalizerDelegate)
         {
-            // Finalizers run in the order they were added. With a duplicate key, the exception
-            // comes after the delegate is already in the list, so it still runs.
+            // Finalizers run in the order they were added. With a duplicate key, the delegate
+            // leaves the list again before the exception, so it does not run.
             mContextState.mFinalizerCol.Add(pFinalizerDelegate);
 
             if (pKey != null)
@@ -300,7 +300,10 @@ namespace Common.Serialization.Context
                 int aFinalizerIndex = -1;
 
                 if (mContextState.mFinalizerDict.TryGetValue(pKey, out aFinalizerIndex))
+                {
+                    mContextState.mFinalizerCol.RemoveAt(mContextState.mFinalizerCol.Count - 1);
                     throw new InvalidOperationException("ExitContextScopeFinalizer with key " + pKey + " is already in dictionary");
+                }
 
                 // Stores the list position; for example, the third finalizer added gets index 2.
                 mContextState.mFinalizerDict[pKey] = mContextState.mFinalizerCol.Count - 1;
@@ -317,8 +320,9 @@ namespace Common.Serialization.Context
             if (mContextState.mFinalizerDict.TryGetValue(pKey, out aFinalizerIndex))
             {
                 // The slot is nulled, not removed, so indexes held for other keys stay valid. The
-                // key stays in the dictionary, so removing it again still returns true.
+                // key leaves the dictionary, so it can be added again.
                 mContextState.mFinalizerCol[aFinalizerIndex] = null;
+                mContextState.mFinalizerDict.Remove(pKey);
                 return true;
             }
 
