@@ -13,9 +13,10 @@ namespace Tests.Common
 {
     public class SerializationTests
     {
-        [XmlRoot("order", Namespace = "urn:orders")]
+        [XmlRoot("order", Namespace = "urn:orders"), XmlType]
         public class Order { public int Number; }
 
+        [XmlRoot("plain"), XmlType("PlainType")]
         public class Plain { public string Text; }
 
         [Fact]
@@ -33,6 +34,14 @@ namespace Tests.Common
             lFormatter.Write(lStream, new Plain { Text = "hi" });
             lStream.Position = 0;
             Assert.Equal("hi", ((Plain)((IStreamFormatter)lFormatter).Read(lStream)).Text);
+
+            XmlAttributeOverrides lOverrides = new XmlAttributeOverrides();
+            lOverrides.Add(typeof(Plain), "Text", new XmlAttributes { XmlElements = { new XmlElementAttribute("t") } });
+            XmlStreamFormatter lOverriding = new XmlStreamFormatter(new[] { typeof(Plain) }, null, lOverrides);
+            lStream = new MemoryStream();
+            lOverriding.Write(lStream, new Plain { Text = "over" });
+            lStream.Position = 0;
+            Assert.Equal("over", ((Plain)lOverriding.Read(lStream, null)).Text);
 
             MemoryStream lUnknown = new MemoryStream(Encoding.UTF8.GetBytes("<other/>"));
             Assert.Throws<InvalidOperationException>(() => lFormatter.Read(lUnknown, null));

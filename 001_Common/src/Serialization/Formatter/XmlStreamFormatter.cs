@@ -298,14 +298,14 @@ namespace Common.Serialization.Formatter
                         }
 
                         // Without contained types, the serializer takes the root's namespace as
-                        // its default and is built without mAttributeOverrides.
+                        // its default, and the overrides and extra types that Write uses.
                         if ((mContainedTypes != null) && (mContainedTypes.Length > 0))
                         {
                             lVal = new XmlSerializer(lType, mAttributeOverrides, mContainedTypes, null, null);
                         }
                         else
                         {
-                            lVal = new XmlSerializer(lType, lRootNamespace);
+                            lVal = new XmlSerializer(lType, mAttributeOverrides, mTypes, null, lRootNamespace);
                         }
                         mDeSerializerMap[lRootElementName] = lVal;
                         lSerializer = lVal as XmlSerializer;
@@ -345,6 +345,7 @@ namespace Common.Serialization.Formatter
                             string lTypeMapKey = lType.Name;
                             string lNamespace = string.Empty;
                             string lAlternateTypeMapKey = lTypeMapKey;
+                            bool lRootNamed = false;
 
                             if ((lCustomAttrs.Length > 0) || (lXmlTypeCustAttrs.Length > 0))
                             {
@@ -356,6 +357,7 @@ namespace Common.Serialization.Formatter
                                     if ((lRootName != null) && (lRootName.Length > 0))
                                     {
                                         lTypeMapKey = lRootName;
+                                        lRootNamed = true;
                                     }
 
                                     lNamespace = lRootAttr.Namespace;
@@ -368,17 +370,19 @@ namespace Common.Serialization.Formatter
                                         }
                                     }
                                 }
-                                // An XmlType TypeName replaces the root name in both keys, and its
-                                // namespace wins over XmlRoot's. Only the first XmlType attribute
-                                // is used.
+                                // An XmlType TypeName names the root in both keys only when XmlRoot
+                                // gives no element name, and its namespace is used only when XmlRoot
+                                // gives none. Only the first XmlType attribute is used.
                                 if (lXmlTypeCustAttrs.Length > 0)
                                 {
                                     foreach (XmlTypeAttribute lXmlTypeCustAttr in lXmlTypeCustAttrs)
                                     {
-                                        if (lXmlTypeCustAttr.TypeName != null && lXmlTypeCustAttr.TypeName.Length > 0)
+                                        bool lAppendNamespace = false;
+                                        if (lXmlTypeCustAttr.TypeName != null && lXmlTypeCustAttr.TypeName.Length > 0 && !lRootNamed)
                                         {
                                             lTypeMapKey = lXmlTypeCustAttr.TypeName;
                                             lAlternateTypeMapKey = lTypeMapKey;
+                                            lAppendNamespace = true;
                                         }
 
                                         if ((lNamespace == null || lNamespace.Length <= 0) &&
@@ -386,11 +390,16 @@ namespace Common.Serialization.Formatter
                                         {
                                             break;
                                         }
-                                        if ((lXmlTypeCustAttr.Namespace != null) && (lXmlTypeCustAttr.Namespace.Length > 0))
+                                        if (lNamespace == null || lNamespace.Length <= 0)
                                         {
                                             lNamespace = lXmlTypeCustAttr.Namespace;
+                                            lAppendNamespace = true;
                                         }
-                                        lTypeMapKey = lTypeMapKey + " " + lNamespace;
+                                        // A key that keeps its XmlRoot name already holds XmlRoot's namespace.
+                                        if (lAppendNamespace)
+                                        {
+                                            lTypeMapKey = lTypeMapKey + " " + lNamespace;
+                                        }
                                         break;
                                     }
                                 }
