@@ -58,7 +58,9 @@ namespace Tests.Common
             ShapeHandler lHandler = ShapeHandlers.Instance.QueryProvider<ShapeHandler>(typeof(Shape));
             Assert.NotNull(lHandler);
             Assert.Same(lHandler, ShapeHandlers.Instance.TryQueryProvider<ShapeHandler>(typeof(Circle)));
+            Assert.Same(lHandler, ShapeHandlers.Instance.QueryProvider<ShapeHandler>(typeof(Circle)));
             Assert.Null(ShapeHandlers.Instance.TryQueryProvider<ShapeHandler>(typeof(string)));
+            Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => ShapeHandlers.Instance.QueryProvider<ShapeHandler>(typeof(string)));
         }
 
         [Fact]

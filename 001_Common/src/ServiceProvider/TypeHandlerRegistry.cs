@@ -54,14 +54,15 @@ namespace Common.ServiceProvider
 		}
 		public override T QueryProvider<T>(Type pKey)
 		{
-			return this.RecursiveProviderQuery<T>(pKey, base.QueryProvider<T>);
+			// The types are tried without throwing; the exact key's own query throws only when no
+			// base class has a provider either.
+			return this.RecursiveProviderQuery<T>(pKey, base.TryQueryProvider<T>) ?? base.QueryProvider<T>(pKey);
 		}
 
 
 		/// <summary>
 		/// Tries the exact type, then each base class in turn, and returns the first hit.
-		/// Interfaces are never tried. With QueryProvider, a missing exact key throws before any
-		/// base is tried.
+		/// Interfaces are never tried.
 		/// </summary>
 		protected T RecursiveProviderQuery<T>(Type pKey, ParameterizedReturnDelegate<T, Type> pQueryDel)
 		{

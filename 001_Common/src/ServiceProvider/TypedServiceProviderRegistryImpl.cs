@@ -66,7 +66,8 @@ namespace Common.ServiceProvider
 				}
 			}
 
-			if (mIsLockingRequired != 0)
+			IDisposable lUnlockedAccess = this.UnlockedMapAccess;
+			if (lUnlockedAccess == null)
 			{
 				lock (mProviderMapLock)
 				{
@@ -75,7 +76,7 @@ namespace Common.ServiceProvider
 			}
 			else
 			{
-				using (this.MapAccessGuard)
+				using (lUnlockedAccess)
 				{
 					this.InsertIntoDictionary(pKey, pProvider);
 				}
@@ -110,7 +111,8 @@ namespace Common.ServiceProvider
         {
             T lProvider = null;
 			// Enable locking access to provider map
-			if (mIsLockingRequired != 0)
+			IDisposable lUnlockedAccess = this.UnlockedMapAccess;
+			if (lUnlockedAccess == null)
 			{
 				lock (mProviderMapLock)
 				{
@@ -119,7 +121,7 @@ namespace Common.ServiceProvider
 			}
 			else
 			{
-				using (this.MapAccessGuard)
+				using (lUnlockedAccess)
 				{
 					lProvider = mProviderMap[pKey] as T;
 				}
@@ -134,7 +136,8 @@ namespace Common.ServiceProvider
         {
 			object lServiceRef = null;
 			// Enable locking access to provider map
-			if (mIsLockingRequired != 0)
+			IDisposable lUnlockedAccess = this.UnlockedMapAccess;
+			if (lUnlockedAccess == null)
 			{
 				lock (mProviderMapLock)
 				{
@@ -146,7 +149,7 @@ namespace Common.ServiceProvider
 			}
 			else
 			{
-				using (this.MapAccessGuard)
+				using (lUnlockedAccess)
 				{
 					if (mProviderMap.TryGetValue(pKey, out lServiceRef) == false)
 					{
@@ -175,7 +178,8 @@ namespace Common.ServiceProvider
 			List<KeyValuePair<KEY, VALUE>> lList = new List<KeyValuePair<KEY, VALUE>>();
 
 			// Enable locking access to provider map
-			if (mIsLockingRequired != 0)
+			IDisposable lUnlockedAccess = this.UnlockedMapAccess;
+			if (lUnlockedAccess == null)
 			{
 				lock (mProviderMapLock)
 				{
@@ -187,7 +191,7 @@ namespace Common.ServiceProvider
 			}
 			else
 			{
-				using (this.MapAccessGuard)
+				using (lUnlockedAccess)
 				{
 					foreach (var iKVP in mProviderMap)
 					{
@@ -209,6 +213,25 @@ namespace Common.ServiceProvider
             {
                 return new OperationScopeGuard(delegate() { Interlocked.Increment(ref mIsInMapAccess); },
                                                 delegate() { Interlocked.Decrement(ref mIsInMapAccess); });
+            }
+        }
+
+        /// <summary>
+        /// Counts the caller in as a reader first and then reads the flag, so a registration that
+        /// turns locking on either waits for this reader or is seen by it. Null, with the count
+        /// given back, once locking is on.
+        /// </summary>
+        private IDisposable UnlockedMapAccess
+        {
+            get
+            {
+                IDisposable lGuard = this.MapAccessGuard;
+                if (mIsLockingRequired == 0)
+                {
+                    return lGuard;
+                }
+                lGuard.Dispose();
+                return null;
             }
         }
     }
