@@ -7,6 +7,8 @@ using Tests.Common;
 using Xunit;
 
 [assembly: HandlerToTypeMapping(typeof(RegistryTests.ShapeHandler), typeof(RegistryTests.Shape))]
+[assembly: ConstructOnLoad(typeof(RegistryTests.Plain))]
+[assembly: ConstructOnLoad(typeof(RegistryTests.Loaded))]
 
 namespace Tests.Common
 {
@@ -19,6 +21,20 @@ namespace Tests.Common
         public class Taken { }
 
         public class Plain { }
+
+        [ServiceProvider("RegistryTests.Loaded")]
+        public class Loaded { }
+
+        [ServiceProvider("RegistryTests.Slow")]
+        public class Slow
+        {
+            public Slow() { Thread.Sleep(200); }
+        }
+
+        private class Scanner : ServiceProviderRegistryImpl
+        {
+            public void Scan() { DynamicallyRegisterInstancesFromAttributes(typeof(RegistryTests).Assembly); }
+        }
 
         [Fact]
         public void ServiceProviderRegistryConstructsOnceAndFindsTheProvider()
@@ -37,6 +53,17 @@ namespace Tests.Common
             lThread.Start();
             lThread.Join();
             Assert.Same(lOther, ServiceProviderRegistry.Providers.QueryProvider<Taken>("RegistryTests.Taken"));
+
+            System.Threading.Tasks.Task<Slow> lSlow = System.Threading.Tasks.Task.Factory.StartNew(() => ServiceProviderRegistry.Providers.ConstructAndRegister<Slow>());
+            Assert.Same(ServiceProviderRegistry.Providers.ConstructAndRegister<Slow>(), lSlow.Result);
+        }
+
+        [Fact]
+        public void ScanRegistersLoadAttributedProvidersAndSkipsUnnamedTypes()
+        {
+            Scanner lScanner = new Scanner();
+            lScanner.Scan();
+            Assert.NotNull(lScanner.TryQueryProvider<Loaded>("RegistryTests.Loaded"));
         }
 
         public class Shape { }

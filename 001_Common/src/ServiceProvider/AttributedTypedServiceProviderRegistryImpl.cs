@@ -14,6 +14,7 @@ namespace Common.ServiceProvider
 		where ATTR_TYPE : Attribute
 	{
         private static readonly ILog cLog = LogFactory.GetLogger(typeof(AttributedTypedServiceProviderRegistryImpl<LOAD_ATTR_TYPE, ATTR_TYPE, KEY>));
+        private readonly object mConstructLock = new object();
 
 		#region Formalization of Inserted Generics
 		protected abstract KEY GetAttributeInstanceKey(ATTR_TYPE pAttribute);
@@ -42,15 +43,20 @@ namespace Common.ServiceProvider
                 ATTR_TYPE lActiveAttribute = lAttributes[0] as ATTR_TYPE;
                 KEY lKey = this.GetAttributeInstanceKey(lActiveAttribute);
 
-                lInstance = this.TryQueryProvider<T>(lKey);
-
-                if (lInstance != null)
+                // One caller at a time looks up, builds and registers, so concurrent callers for
+                // one key get the same instance.
+                lock (mConstructLock)
                 {
-                    return lInstance;
-                }
+                    lInstance = this.TryQueryProvider<T>(lKey);
 
-                lInstance = pConstructDel.Invoke();
-                this.RegisterProvider<T>(lKey, lInstance);
+                    if (lInstance != null)
+                    {
+                        return lInstance;
+                    }
+
+                    lInstance = pConstructDel.Invoke();
+                    this.RegisterProvider<T>(lKey, lInstance);
+                }
             }
             else
             {
@@ -95,7 +101,7 @@ namespace Common.ServiceProvider
 				{
 					ATTR_TYPE lAttribute = GetServiceProviderAttribute(iGenericAttribute, lInstanceType);
 
-					KEY lServiceName = this.GetAttributeInstanceKey(lAttribute);
+					KEY lServiceName = (lAttribute != null) ? this.GetAttributeInstanceKey(lAttribute) : default(KEY);
 					if (lAttribute != null && lServiceName != null)
 					{
 						// The service provider already exists, don't recreate it.
