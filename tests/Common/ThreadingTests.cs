@@ -111,6 +111,7 @@ namespace Tests.Common
                     Assert.True(lLock.IsWriterLockHeld);
                 }
                 Assert.False(lLock.IsWriterLockHeld);
+                new ReaderWriterLockGuard(lLock).Dispose();
                 Assert.True(lLock.IsReaderLockHeld);
             }
             Assert.False(lLock.IsReaderLockHeld);

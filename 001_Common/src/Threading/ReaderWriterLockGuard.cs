@@ -24,6 +24,11 @@ namespace Common.Threading
         private ReaderWriterLock mLock = null;
 
         private bool mIsDisposed = false;
+
+        /// <summary>
+        /// Set once this guard has taken the lock, so a guard that took none releases none.
+        /// </summary>
+        private bool mIsLockHeld = false;
         
         private bool mIsLockUpgraded = false;
         private LockCookie mLockCookie;
@@ -82,18 +87,20 @@ namespace Common.Threading
             {
                 mLock.AcquireWriterLock(cLockTimeout);
             }
+            mIsLockHeld = true;
         }
 
         protected void LockForRead()
         {
             mLock.AcquireReaderLock(cLockTimeout);
+            mIsLockHeld = true;
         }
 
         protected void Dispose(bool pDisposing)
         {
             if (!mIsDisposed)
             {
-                if (mLock.IsWriterLockHeld)
+                if (mIsLockHeld && mLock.IsWriterLockHeld)
                 {
                     // Downgrading restores the reader lock held before the upgrade, leaving the
                     // outer read guard to release it.
@@ -107,7 +114,7 @@ namespace Common.Threading
                         mLock.ReleaseWriterLock();
                     }
                 }
-                else if (mLock.IsReaderLockHeld)
+                else if (mIsLockHeld && mLock.IsReaderLockHeld)
                 {
                     mLock.ReleaseReaderLock();
                 }
