@@ -263,7 +263,9 @@ namespace Tests.Common
             Assert.Equal(3, PathUtil.EnsurePathExists(lTarget));
             Assert.True(Directory.Exists(Path.Combine(mDir, "a", "b", "c")));
             Assert.Equal(0, PathUtil.EnsurePathExists(lTarget));
-            Assert.Equal(1, PathUtil.EnsurePathExists(Path.Combine(mDir, "d", "e", "f.txt"), 0));
+            Assert.Equal(0, PathUtil.EnsurePathExists(Path.Combine(mDir, "d", "e", "f.txt"), 0));
+            Assert.False(Directory.Exists(Path.Combine(mDir, "d")));
+            Assert.Equal(2, PathUtil.EnsurePathExists(Path.Combine(mDir, "d", "e", "f.txt"), 1));
         }
     }
 }

@@ -34,8 +34,14 @@ namespace Common.Utility.IO
                 // Parents are handled first. Example: for C:\a\b\f.txt with only C:\ present, this
                 // returns 1 and the total is 2.
                 lCreated += EnsurePathExists(lDir, lCreateDepth == null ? null : (int?)lCreateDepth - 1);
-                Directory.CreateDirectory(lDir);
-                lCreated++;
+                // CreateDirectory would also build the parents left out by the depth, so lDir is
+                // made only once its parent is there.
+                string lParent = Path.GetDirectoryName(lDir);
+                if (string.IsNullOrEmpty(lParent) || Directory.Exists(lParent))
+                {
+                    Directory.CreateDirectory(lDir);
+                    lCreated++;
+                }
             }
 
             return lCreated;
