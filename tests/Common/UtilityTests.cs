@@ -17,6 +17,9 @@ namespace Tests.Common
     {
         public delegate void TwoArgs(string pName, int pValue);
         public delegate void FiveArgs(int p1, int p2, int p3, int p4, int p5);
+        public delegate void OneText(string pText);
+        private static readonly List<object> sWide = new List<object>();
+        private static void Wide(object pValue) { sWide.Add(pValue); }
 
         [Fact]
         public void SafeEventDispatcherRunsEveryHandlerAndLogsOrRethrows()
@@ -37,6 +40,9 @@ namespace Tests.Common
             int lSum = 0;
             new SafeEventDispatcher<FiveArgs>((a, b, c, d, e) => lSum = a + b + c + d + e).Fire(1, 2, 3, 4, 5);
             Assert.Equal(15, lSum);
+
+            new SafeEventDispatcher<OneText>(new OneText(Wide)).Fire("wide");
+            Assert.Equal(new object[] { "wide" }, sWide);
         }
 
         [Fact]

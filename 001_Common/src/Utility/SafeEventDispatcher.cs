@@ -182,7 +182,8 @@ namespace Common.Utility
         protected Delegate GenerateWrapperDelegate(T pDelegate)
         {
             Delegate oTheEvent = pDelegate as Delegate;
-            ParameterInfo[] oParams = oTheEvent.Method.GetParameters();
+            // T's own parameters, which a contravariant handler's method may widen.
+            ParameterInfo[] oParams = typeof(T).GetMethod("Invoke").GetParameters();
 
             Type[] oParmTypes = new Type[oParams.Length];
             int i = 0;
@@ -191,9 +192,6 @@ namespace Common.Utility
                 oParmTypes[i] = oParm.ParameterType;
                 ++i;
             }
-            // T.Invoke is looked up with the sample delegate's method parameter types. If the
-            // handler's signature differs from T's (for example a contravariant handler), this can
-            // return null.
             MethodInfo oInvokeMethod = typeof(T).GetMethod("Invoke", oParmTypes);
 
             // Generate the Call() method and create 
