@@ -200,7 +200,13 @@ namespace Tests.Common
             File.WriteAllBytes(lPath, lBytes);
             FileZipUnzip lZip = new FileZipUnzip();
             lZip.ChunkSize = 128;
-            ZippedFileHolder lHolder = lZip.CompressFile(lPath);
+            ZippedFileHolder lHolder;
+            // Compressing only reads the file, so a reader elsewhere that shares only reading
+            // does not stop it.
+            using (File.Open(lPath, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                lHolder = lZip.CompressFile(lPath);
+            }
             Assert.Equal("data.bin", lHolder.OriginalFileName);
             string lPiece = Assert.Single(lHolder.GetProccesedFileList());
             Assert.True(File.Exists(lPiece));

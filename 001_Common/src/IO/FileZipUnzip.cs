@@ -49,7 +49,7 @@ namespace Common.IO
                 return null;
             }
 
-            using (FileStream originalFile = new FileStream(lFileLocation, FileMode.Open, FileAccess.ReadWrite))
+            using (FileStream originalFile = new FileStream(lFileLocation, FileMode.Open, FileAccess.Read))
             {
                 string OriginalFileNameWithoutExtension = Path.GetFileNameWithoutExtension(lFileLocation);
                 string DateAndTime,NumberType, lCompressedFileOutputName, lCompressedFileDirPath;
@@ -131,6 +131,8 @@ namespace Common.IO
                 }
                 catch (Exception)
                 {
+                    // A failed read or write reaches the caller, not a holder missing pieces.
+                    throw;
                 }
                 finally
                 {
@@ -159,22 +161,28 @@ namespace Common.IO
             int bytesRead = 0;
 
             //Read through each file of the chunked ZippedFile...
-            foreach (string str in FileList)
+            try
             {
-                using (FileStream fsIn = new FileStream(str, FileMode.Open, FileAccess.ReadWrite))
+                foreach (string str in FileList)
                 {
-                    using (GZipStream gsComp = new GZipStream(fsIn, CompressionMode.Decompress))
+                    using (FileStream fsIn = new FileStream(str, FileMode.Open, FileAccess.Read))
                     {
-                        while ((bytesRead = gsComp.Read(dataBuffer, 0, ChunkSize)) != 0)
+                        using (GZipStream gsComp = new GZipStream(fsIn, CompressionMode.Decompress))
                         {
-                            //write the decompressed output...
-                            decompressedFileStream.Write(dataBuffer, 0, bytesRead);
+                            while ((bytesRead = gsComp.Read(dataBuffer, 0, ChunkSize)) != 0)
+                            {
+                                //write the decompressed output...
+                                decompressedFileStream.Write(dataBuffer, 0, bytesRead);
+                            }
                         }
                     }
                 }
             }
-            // An exception while reading a piece skips this Close and leaves the output file open.
-            decompressedFileStream.Close();
+            finally
+            {
+                // Closed also when reading a piece fails.
+                decompressedFileStream.Close();
+            }
 
             //Return the path
             return unZippedFileOutputPath;
