@@ -114,9 +114,11 @@ namespace Common.Threading
 
       if (pShutdownBroadcaster != null)
       {
-        // Disposes the pool when the application broadcasts shutdown. The handler is never
-        // removed, so the broadcaster keeps this pool reachable.
+        // Disposes the pool when the application broadcasts shutdown. Dispose removes the
+        // handler, so the broadcaster does not keep a disposed pool reachable.
         pShutdownBroadcaster.ShuttingdownEvent += lHandler = () => this.Dispose();
+        mShutdownBroadcaster = pShutdownBroadcaster;
+        mShutdownHandler = lHandler;
       }
 
       // Created once here, so Unsecured always returns the same view.
@@ -246,6 +248,10 @@ namespace Common.Threading
             // Only an explicit Dispose shuts the pool down; the finalizer path skips this.
             if (pDisposing)
             {
+              if (mShutdownBroadcaster != null)
+              {
+                mShutdownBroadcaster.ShuttingdownEvent -= mShutdownHandler;
+              }
               if (mCancelQueuedTasksOnClose == 0)
               {
                 mThreadPool.Shutdown();
@@ -377,6 +383,8 @@ namespace Common.Threading
     private object mDisposedLock = new object();
     private IThreadPool mUnsafeThreadPool;
     private int mCancelQueuedTasksOnClose;
+    private IApplicationShutdownBroadcaster mShutdownBroadcaster;
+    private OnApplicationShuttingdown mShutdownHandler;
     #endregion
   }
 }

@@ -471,10 +471,12 @@ private bool QueueUserWorkItemImplWithGrowth(
     if (!mAvailWorkThread.WaitOne(mAvailThreadWaitMS, false))
     {
         // Failed, no available thread. If that can't or doesn't grow, 
-        // use the alt implementation going forward.
-        if (GrowPool() <= 0 && mQueueUserWorkItemDel != new QueueUserWorkItemDel(QueueUserWorkItemImpl))
+        // use the alt implementation going forward, unless Shutdown has replaced the growth
+        // delegate meanwhile.
+        QueueUserWorkItemDel lCurrentQueueDel = mQueueUserWorkItemDel;
+        if (GrowPool() <= 0 && lCurrentQueueDel == new QueueUserWorkItemDel(QueueUserWorkItemImplWithGrowth))
         {
-            Interlocked.Exchange(ref mQueueUserWorkItemDel, QueueUserWorkItemImpl);
+            Interlocked.CompareExchange(ref mQueueUserWorkItemDel, QueueUserWorkItemImpl, lCurrentQueueDel);
         }
     }
 

@@ -41,6 +41,7 @@ namespace Common.Serialization.Formatter
                 catch (Exception ex)
                 {
                     cLog.Error("Read() exception", ex);
+                    throw;
                 }
                 if (curLen > 0)
                 {
