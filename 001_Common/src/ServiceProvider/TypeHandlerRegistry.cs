@@ -56,7 +56,7 @@ namespace Common.ServiceProvider
 		{
 			// The types are tried without throwing; the exact key's own query throws only when no
 			// base class has a provider either.
-			return this.RecursiveProviderQuery<T>(pKey, base.TryQueryProvider<T>) ?? base.QueryProvider<T>(pKey);
+			return this.TryQueryProvider<T>(pKey) ?? base.QueryProvider<T>(pKey);
 		}
 
 
